@@ -1,0 +1,4 @@
+namespace Framework.UI.WinForm.Controls.RTF
+{
+    public delegate void SelectFaceHnadler(object sender, SelectFaceArgs e);
+}

@@ -1,0 +1,79 @@
+using System.Diagnostics;
+using System.Xml.Serialization;
+using System.IO;
+using System.Runtime.Serialization.Formatters.Binary;
+
+namespace Framework.Utility
+{
+    public class Tools
+    {        
+        #region 二进制序列化
+
+        /// <summary>
+        /// 序列化对象到二进制文件
+        /// </summary>
+        /// <param name="obj">要序列化的对象</param>
+        /// <param name="filename">文件名</param>
+        public static void BinarySerializer<T>(T obj, string filename)
+        {
+            using (FileStream fs = new FileStream(filename, FileMode.Create, FileAccess.Write))
+            {
+                BinaryFormatter fatter = new BinaryFormatter();
+                try
+                {
+                    fatter.Serialize(fs, obj);
+                }
+                catch (System.Runtime.Serialization.SerializationException e)
+                {
+                    Trace.WriteLine(e);
+                }
+            }
+        }
+
+
+        public static T BinaryDeserialize<T>(string filename)
+        {
+            if (!File.Exists(filename))
+            {
+                return default(T); ;
+            }
+            T returnValue = default(T);
+            using (FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.Read))
+            {
+                BinaryFormatter fatter = new BinaryFormatter();
+
+                try
+                {
+                    returnValue = (T)fatter.Deserialize(fs);
+                }
+                catch (System.Runtime.Serialization.SerializationException e)
+                {
+                    Trace.WriteLine(e);
+                }
+            }
+            return returnValue;
+        }
+        #endregion      
+
+        /// <summary>
+        /// 在指定的路径创建目录
+        /// </summary>
+        /// <param name="path">文件路径</param>
+        public static void CreateDir(string path)
+        {
+            string[] pathList = path.Split(char.Parse(@"\"));
+            string temp = "";
+            if (!Directory.Exists(path))
+            {
+                foreach (var item in pathList)
+                {
+                    temp += item + @"\";
+                    if (!Directory.Exists(temp))
+                    {
+                        Directory.CreateDirectory(temp);
+                    }
+                }
+            }
+        }
+    }
+}
