@@ -220,15 +220,15 @@ namespace Framework.UI.WinForm.Controls.RTF
         {
             InitializeComponent();
             FormBorderStyle = FormBorderStyle.None;
-            WindowState = FormWindowState.Minimized;
-            Show();
-            Hide();
-            WindowState = FormWindowState.Normal;
             ShowInTaskbar = false;
             TopMost = true;
             MaximizeBox = false;
             MinimizeBox = false;
             ControlBox = false;
+            WindowState = FormWindowState.Minimized;
+            Show();
+            Hide();
+            WindowState = FormWindowState.Normal;
         }
 
         /// <summary>
