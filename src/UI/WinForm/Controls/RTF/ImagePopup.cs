@@ -367,7 +367,8 @@ namespace Framework.UI.WinForm.Controls.RTF
 
         /// <summary>
         /// Rounds up, so 25 images at 24 per page give 1.04 and then 2 pages. An empty list gives 0
-        /// pages. PageIndex is reset only when exactly one page remains.
+        /// pages. PageIndex is brought back to the last page whenever it lies past it, or to 0 when
+        /// no page remains.
         /// </summary>
         private void UpdatePageCount()
         {
@@ -376,7 +377,7 @@ namespace Framework.UI.WinForm.Controls.RTF
             // A whole-number quotient is kept as is, so 48 images at 24 per page give exactly 2
             // pages.
             PageCount = Count > (int)Count ? (int)Count + 1 : (int)Count;
-            if (PageCount == 1) PageIndex = 0;
+            if (PageIndex > PageCount - 1) PageIndex = Math.Max(PageCount - 1, 0);
         }
 
         /// <summary>
@@ -571,19 +572,36 @@ namespace Framework.UI.WinForm.Controls.RTF
                     break;
                     //向前翻页命令
                 case Keys.PageUp:
+                    GoToPage(PageIndex - 1);
                     break;
                     //向后翻页命令
                 case Keys.PageDown:
+                    GoToPage(PageIndex + 1);
                     break;
                     //翻到末页命令
                 case Keys.End:
+                    GoToPage(PageCount - 1);
                     break;
                     //翻到首页命令
                 case Keys.Home:
+                    GoToPage(0);
                     break;
                 default:
                     break;
             }
+        }
+
+        /// <summary>
+        /// Shows the given page, as the paging links do, when it lies within 0..PageCount-1 and is
+        /// not the current one.
+        /// </summary>
+        private void GoToPage(int index)
+        {
+            if (index < 0 || index > PageCount - 1 || index == PageIndex) return;
+            Demo.Visible = false;
+            PageIndex = index;
+            DrawBackImage();
+            Invalidate();
         }
 
         /// <summary>
