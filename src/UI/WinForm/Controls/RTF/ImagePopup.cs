@@ -1001,8 +1001,8 @@ namespace Framework.UI.WinForm.Controls.RTF
                                 }
                                 Tools.CreateDir(Path.GetDirectoryName(localFileName));
                                 // A file already inside the target folder is neither copied nor
-                                // checked against DrawImages. It is only checked against Images
-                                // below.
+                                // checked against DrawImages. Its entity is built from the file
+                                // itself and only checked against Images below.
                                 if (Path.GetDirectoryName(file).Equals(Path.GetDirectoryName(localFileName)) == false)
                                 {
                                     string tmpImgMD5 = SecurityHelper.GetMD5(file);
@@ -1014,6 +1014,10 @@ namespace Framework.UI.WinForm.Controls.RTF
                                         continue;
                                     }
                                     File.Copy(file, localFileName, true);
+                                }
+                                else
+                                {
+                                    localFileName = file;
                                 }
                                 ImageEntity img = new ImageEntity(localFileName) { IsCustom = true };
                                 // Re-adding an image whose entry was flagged as deleted clears the
