@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using Framework.UI.WinForm.Controls.RTF;
 using Framework.Utility;
 using Xunit;
@@ -11,6 +12,8 @@ namespace Framework.Tests
 {
     public class UtilityTests
     {
+        private class NotSerializable { }
+
         [Fact]
         public void ImageEntityLoadsAGoodFileAndDeletesABrokenOne()
         {
@@ -42,7 +45,7 @@ namespace Framework.Tests
             Assert.Equal(md5, SecurityHelper.GetMD5(new byte[] { 97, 98, 99 }));
             Assert.Equal(md5, SecurityHelper.GetMD5(new byte[] { 0, 97, 98, 99, 0 }, 1, 3));
 
-            Assert.Contains("FileNotFoundException", SecurityHelper.GetMD5(path + ".missing"));
+            Assert.Throws<FileNotFoundException>(() => SecurityHelper.GetMD5(path + ".missing"));
         }
 
         [Fact]
@@ -54,6 +57,10 @@ namespace Framework.Tests
             var back = Tools.BinaryDeserialize<List<ImageEntity>>(folder + "Images.db");
             Assert.Equal(list.Select(item => item.MD5), back.Select(item => item.MD5));
             Assert.Equal(24, back[1].Image.Width);
+
+            // A failed save throws and leaves the previous cache whole.
+            Assert.Throws<SerializationException>(() => Tools.BinarySerializer(new List<object> { new NotSerializable() }, folder + "Images.db"));
+            Assert.Equal(2, Tools.BinaryDeserialize<List<ImageEntity>>(folder + "Images.db").Count);
 
             Assert.Null(Tools.BinaryDeserialize<List<ImageEntity>>(folder + "missing.db"));
         }

@@ -36,9 +36,9 @@ namespace Framework.Utility
                 using (System.IO.Stream r = new System.IO.FileStream(path, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read))
                     return GetMD5(r);
             }
-            catch (System.Exception ex)
+            catch (System.Exception)
             {
-                return ex.ToString();
+                throw;
             }
         }
         /// <summary>

@@ -16,7 +16,7 @@ namespace Framework.Utility
         /// <param name="filename">文件名</param>
         public static void BinarySerializer<T>(T obj, string filename)
         {
-            using (FileStream fs = new FileStream(filename, FileMode.Create, FileAccess.Write))
+            using (MemoryStream fs = new MemoryStream())
             {
                 BinaryFormatter fatter = new BinaryFormatter();
                 try
@@ -26,7 +26,9 @@ namespace Framework.Utility
                 catch (System.Runtime.Serialization.SerializationException e)
                 {
                     Trace.WriteLine(e);
+                    throw;
                 }
+                File.WriteAllBytes(filename, fs.ToArray());
             }
         }
 
