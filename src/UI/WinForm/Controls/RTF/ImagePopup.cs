@@ -345,6 +345,7 @@ namespace Framework.UI.WinForm.Controls.RTF
                 var SizePageInfo = g.MeasureString(string.Format("{0}/{1}", PageCount, PageCount), Font);
                 //提示信息文本字符串宽度
                 var SizeMemo = g.MeasureString("单击右键进行管理!", Font);
+                g.Dispose();
                 //页码信息在窗体中的位置
                 PageInfoRect = new RectangleF(new PointF(ClientRect.Width - SizeUp.Width * 2 - SizePageInfo.Width - 20, FaceRect.Height + 3), SizePageInfo);
                 //下一页信息在窗体中的位置
@@ -386,20 +387,25 @@ namespace Framework.UI.WinForm.Controls.RTF
         /// </summary>
         private void DrawBackImage()
         {
+            _Bitmap?.Dispose();
             _Bitmap = new Bitmap(_nBitmapWidth, _nBitmapHeight);
             Graphics g = Graphics.FromImage(_Bitmap);
-            g.FillRectangle(new SolidBrush(BackgroundColor), 0, 0, _nBitmapWidth, _nBitmapHeight);
+            using (var brush = new SolidBrush(BackgroundColor))
+                g.FillRectangle(brush, 0, 0, _nBitmapWidth, _nBitmapHeight);
             for (var i = 0; i < _nColumns; i++)
             {
                 // Only the left and top lines of each cell are drawn here. The border rectangle
                 // below closes the right and bottom edges.
-                g.DrawLine(new Pen(VLinesColor), i * _nItemWidth, 0, i * _nItemWidth, _nBitmapHeight - 1);
+                using (var pen = new Pen(VLinesColor))
+                    g.DrawLine(pen, i * _nItemWidth, 0, i * _nItemWidth, _nBitmapHeight - 1);
             }
             for (var i = 0; i < _nRows; i++)
             {
-                g.DrawLine(new Pen(HLinesColor), 0, i * _nItemHeight, _nBitmapWidth - 1, i * _nItemHeight);
+                using (var pen = new Pen(HLinesColor))
+                    g.DrawLine(pen, 0, i * _nItemHeight, _nBitmapWidth - 1, i * _nItemHeight);
             }
-            g.DrawRectangle(new Pen(BorderColor), 0, 0, _nBitmapWidth - 1, _nBitmapHeight - 1);
+            using (var pen = new Pen(BorderColor))
+                g.DrawRectangle(pen, 0, 0, _nBitmapWidth - 1, _nBitmapHeight - 1);
             for (var j = 0; j < _nColumns; j++)
             {
                 for (var i = 0; i < _nRows; i++)
@@ -413,6 +419,7 @@ namespace Framework.UI.WinForm.Controls.RTF
                     }
                 }
             }
+            g.Dispose();
         }
 
         /// <summary>
@@ -769,7 +776,8 @@ namespace Framework.UI.WinForm.Controls.RTF
             g.CompositingQuality = CompositingQuality.HighQuality;
             g.Clear(Color.White);
             //绘制客户区边框
-            g.DrawRectangle(new Pen(BorderColor), ClientRect);
+            using (var pen = new Pen(BorderColor))
+                g.DrawRectangle(pen, ClientRect);
             //离线缓存背景图像
             using (var bmp = new Bitmap(_nBitmapWidth, _nBitmapHeight))
             {
@@ -783,7 +791,8 @@ namespace Framework.UI.WinForm.Controls.RTF
                         {
                             // The fill is inset by one pixel so the grid lines stay visible around
                             // the highlighted cell.
-                            _g.FillRectangle(new SolidBrush(BackgroundOverColor), _nCoordX * _nItemWidth + 1, _nCoordY * _nItemHeight + 1, _nItemWidth - 1, _nItemHeight - 1);
+                            using (var brush = new SolidBrush(BackgroundOverColor))
+                                _g.FillRectangle(brush, _nCoordX * _nItemWidth + 1, _nCoordY * _nItemHeight + 1, _nItemWidth - 1, _nItemHeight - 1);
                             if (_bIsMouseDown)
                             {
                                 _g.DrawImage(DrawImages[PageIndex * PageImageCount + _nCoordY * _nColumns + _nCoordX].Image, _nCoordX * _nItemWidth + _nHSpace / 2 + 1, _nCoordY * _nItemHeight + _nVSpace / 2 + 1, _imageWidth, _imageHeight);
@@ -792,7 +801,8 @@ namespace Framework.UI.WinForm.Controls.RTF
                             {
                                 _g.DrawImage(DrawImages[PageIndex * PageImageCount + _nCoordY * _nColumns + _nCoordX].Image, _nCoordX * _nItemWidth + _nHSpace / 2, _nCoordY * _nItemHeight + _nVSpace / 2, _imageWidth, _imageHeight);
                             }
-                            _g.DrawRectangle(new Pen(BorderColor), _nCoordX * _nItemWidth, _nCoordY * _nItemHeight, _nItemWidth, _nItemHeight);
+                            using (var pen = new Pen(BorderColor))
+                                _g.DrawRectangle(pen, _nCoordX * _nItemWidth, _nCoordY * _nItemHeight, _nItemWidth, _nItemHeight);
                         }
                     }
                 }
@@ -962,13 +972,14 @@ namespace Framework.UI.WinForm.Controls.RTF
         /// </summary>
         private bool CustomHead()
         {
+            OpenFileDialog fileDialog = null;
             try
             {
                 Demo.Visible = false;
                 IsShowDialog = true;
                 int samCount = 0;
                 int errorCount = 0;
-                var fileDialog = new OpenFileDialog
+                fileDialog = new OpenFileDialog
                 {
                     Filter = @"图像文件 (*.jpg;*.png;*.gif;*.bmp)|*.jpg;*.jpeg;*.png;*.gif;*.bmp|JPEG 文件 (*.jpg;*.jpeg)|*.jpg;*.jpeg|PNG 文件 (*.png)|*.png|GIF 文件 (*.gif)|*.gif|位图文件 (*.bmp)|*.bmp|所有文件 (*.*)|*.*",
                     FilterIndex = 0,
@@ -992,7 +1003,7 @@ namespace Framework.UI.WinForm.Controls.RTF
                                 {
                                     // Loading the file only serves as a format check. A file that
                                     // fails is counted as an error and skipped.
-                                    Image.FromFile(file);
+                                    Image.FromFile(file).Dispose();
                                 }
                                 catch
                                 {
@@ -1039,6 +1050,7 @@ namespace Framework.UI.WinForm.Controls.RTF
                             }
                             catch
                             {
+                                errorCount++;
                             }
                         }
                     }
@@ -1088,6 +1100,7 @@ namespace Framework.UI.WinForm.Controls.RTF
             finally
             {
                 IsShowDialog = false;
+                fileDialog?.Dispose();
             }
             return false;
         }
