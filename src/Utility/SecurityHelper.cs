@@ -31,15 +31,8 @@ namespace Framework.Utility
         /// <param name="path">文件名</param>
         public static string GetMD5(string path)
         {
-            try
-            {
-                using (System.IO.Stream r = new System.IO.FileStream(path, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read))
-                    return GetMD5(r);
-            }
-            catch (System.Exception)
-            {
-                throw;
-            }
+            using (System.IO.Stream r = new System.IO.FileStream(path, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read))
+                return GetMD5(r);
         }
         /// <summary>
         /// 获取流的MD5密文
@@ -83,9 +76,9 @@ namespace Framework.Utility
         /// <param name="hash_byte">字节数组</param>
         private static string GetMD5String(byte[] hash_byte)
         {
-            string resule = System.BitConverter.ToString(hash_byte);
-            resule = resule.Replace("-", "");
-            return resule;
+            string result = System.BitConverter.ToString(hash_byte);
+            result = result.Replace("-", "");
+            return result;
         }
         #endregion
     }
