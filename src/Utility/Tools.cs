@@ -16,19 +16,19 @@ namespace Framework.Utility
         /// <param name="filename">文件名</param>
         public static void BinarySerializer<T>(T obj, string filename)
         {
-            using (MemoryStream fs = new MemoryStream())
+            using (MemoryStream stream = new MemoryStream())
             {
-                BinaryFormatter fatter = new BinaryFormatter();
+                BinaryFormatter formatter = new BinaryFormatter();
                 try
                 {
-                    fatter.Serialize(fs, obj);
+                    formatter.Serialize(stream, obj);
                 }
                 catch (System.Runtime.Serialization.SerializationException e)
                 {
                     Trace.WriteLine(e);
                     throw;
                 }
-                File.WriteAllBytes(filename, fs.ToArray());
+                File.WriteAllBytes(filename, stream.ToArray());
             }
         }
 
@@ -37,16 +37,16 @@ namespace Framework.Utility
         {
             if (!File.Exists(filename))
             {
-                return default(T); ;
+                return default(T);
             }
             T returnValue = default(T);
             using (FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.Read))
             {
-                BinaryFormatter fatter = new BinaryFormatter();
+                BinaryFormatter formatter = new BinaryFormatter();
 
                 try
                 {
-                    returnValue = (T)fatter.Deserialize(fs);
+                    returnValue = (T)formatter.Deserialize(fs);
                 }
                 catch (System.Runtime.Serialization.SerializationException e)
                 {
