@@ -274,9 +274,9 @@ namespace Framework.UI.WinForm.Controls.RTF
                         Images = Tools.BinaryDeserialize<List<ImageEntity>>(Path.Combine(Application.StartupPath, ImagePath + "Images.db"));
                         try
                         {
-                            foreach (ImageEntity same in Images)
+                            foreach (ImageEntity entity in Images)
                             {
-                                if (!File.Exists(same.FullName)) same.IsDelete = true;
+                                if (!File.Exists(entity.FullName)) entity.IsDelete = true;
                             }
                         }
                         catch
@@ -649,7 +649,7 @@ namespace Framework.UI.WinForm.Controls.RTF
                     {
                         Demo.Left = 0;
                     }
-                    var img = (Image)DrawImages[imageIndex].Image;
+                    var img = DrawImages[imageIndex].Image;
                     if (img != null)
                     {
                         // Images larger than the preview are zoomed to fit. Smaller ones are
@@ -962,9 +962,7 @@ namespace Framework.UI.WinForm.Controls.RTF
 
         private void AddItem_Click(object sender, EventArgs e)
         {
-            if (CustomHead())
-            {
-            }
+            CustomHead();
         }
         /// <summary>
         /// Adds the chosen files as custom images. Returns true once the batch is saved. With a
