@@ -57,7 +57,7 @@ namespace Framework.UI.WinForm.Controls.RTF
             }
         }
 
-        public ImageEntity(string filePath, object tag) : this(filePath)
+        public ImageEntity(string fullName, object tag) : this(fullName)
         {
             Tag = tag;
         }
